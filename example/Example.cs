@@ -21,8 +21,7 @@ public static class Example
             Console.Write(Frame(line));
     }
 
-    // Loads scene 0 as the engine does: OnDisable for the behaviours there were, then Awake, OnEnable
-    // and Start for the new scene's.
+    // Loads scene 0 as the engine does: OnDisable for the old behaviours, Awake, OnEnable, Start for the new.
     public static void Load()
     {
         Screen.width = 1366;

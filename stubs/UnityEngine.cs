@@ -115,9 +115,11 @@ public class Texture : Object { }
 public enum RenderTextureFormat { ARGBFloat }
 public enum RenderTextureReadWrite { Linear }
 
-public class RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : Texture
+public class RenderTexture : Texture
 {
-    public int width = width, height = height;
+    public int width, height;
+    public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) =>
+        (this.width, this.height) = (width, height);
     public bool enableRandomWrite;
     public void Create() { }
     public void Release() { }
