@@ -21,7 +21,7 @@ public static class Example
             Console.Write(Frame(line));
     }
 
-    // Loads scene 0 as the engine does: OnDisable for the old behaviours, Awake, OnEnable, Start for the new.
+    // Loads scene 0 as the engine does.
     public static void Load()
     {
         Screen.width = 1366;
@@ -57,7 +57,6 @@ public static class Example
         return new MonoBehaviour[] { Master, camera.AddComponent<CamMove>() };
     }
 
-    // Runs a frame with the typed words held or pressed and says what it did.
     public static string Frame(string line)
     {
         Input.axes.Clear();

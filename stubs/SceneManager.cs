@@ -1,4 +1,4 @@
-// Stands in for the Unity engine's scene loading: the example reloads the scene after the frame.
+// Stands in for the Unity engine's scene loading; the example reloads after the frame.
 namespace UnityEngine.SceneManagement;
 
 public static class SceneManager

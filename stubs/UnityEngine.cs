@@ -151,7 +151,6 @@ public static class Screen { public static int width, height; }
 
 public enum KeyCode { Space, R, Minus, Equals }
 
-// Set by the example for each frame.
 public static class Input
 {
     public static readonly Dictionary<string, float> axes = new();
