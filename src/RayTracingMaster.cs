@@ -124,7 +124,6 @@ public class RayTracingMaster : MonoBehaviour
 
             boxes[i] = box;
         }
-        // Box data is uploaded only here; the per-frame refresh covers spheres only.
         _boxBuffer = new ComputeBuffer(boxes.Length, 40);
         _boxBuffer.SetData(boxes);
         RayTracingShader.SetBuffer(0, "_Boxes", _boxBuffer);
@@ -196,6 +195,11 @@ public class RayTracingMaster : MonoBehaviour
         }
         _sphereBuffer.SetData(spheres);
         RayTracingShader.SetBuffer(0, "_Spheres", _sphereBuffer);     
+        for (int i = 0; i < boxGOs.Length; i++)
+        {
+            boxes[i].position = boxGOs[i].transform.position;
+        }
+        _boxBuffer.SetData(boxes);
     }
 
     private void Shake()

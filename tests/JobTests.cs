@@ -34,12 +34,13 @@ public class JobTests
     public void FrameDispatchesOverTheScreenWithCurrentLightsAndPositions()
     {
         Example.Load();
-        Spheres[3].transform.position = new Vector3(1f, 2f, 3f);
+        Spheres[3].transform.position = RayTracingMaster.boxGOs[0].transform.position = new Vector3(1f, 2f, 3f);
         Example.Frame("");
         var result = Handed<RenderTexture>("Result");
         Assert.Equal((1366, 768, true, (171, 96, 1)), (result.width, result.height, result.enableRandomWrite, Example.Shader.groups));
         Assert.Equal((1f, 2f), (Handed<Vector4>("_DirectionalLight").w, Handed<Vector4>("_PointLight").w));
         Assert.Equal(new[] { 1f, 2f, 3f }, Handed<ComputeBuffer>("_Spheres").data.Skip(30).Take(3));
+        Assert.Equal(new[] { 1f, 2f, 3f }, Handed<ComputeBuffer>("_Boxes").data.Take(3));
     }
 
     [Fact]
