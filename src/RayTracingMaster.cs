@@ -72,6 +72,10 @@ public class RayTracingMaster : MonoBehaviour
         {
             _boxBuffer.Release();
         }
+        if (_target != null)
+        {
+            _target.Release();
+        }
     }
 
     private void SetUpScene()
