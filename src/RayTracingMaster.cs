@@ -101,7 +101,7 @@ public class RayTracingMaster : MonoBehaviour
             spheres[i] = sphere;
         }
         // Leaves spheres 0–9 and sphereDeleteTag at 9.
-        for (int i = 10; i < 20; i++)//Delete second half of spheres.
+        for (int i = 10; i < sphereGOs.Length; i++)//Delete second half of spheres.
         {
             deleteSphere(i);
         }
